@@ -1,5 +1,5 @@
-// Does the loader's and the game's part for the plug-in: loads it from a game folder (the argument,
-// else the working directory), then walks a hoarding bug past the camera and prints what it shows.
+// Does the loader's and the game's part: loads the plug-in from a game folder (the argument, else
+// the working directory), walks a hoarding bug past the camera and prints what the plug-in shows.
 using System;
 using System.IO;
 using System.Linq;
@@ -19,11 +19,10 @@ StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound
 StartOfRound.Instance.activeCamera = cam;
 
 GameObject body = new GameObject("HoarderBug");
-GameObject model = new GameObject("Model");
+GameObject model = new GameObject("Model"), scan = new GameObject("ScanNode") { layer = 14 };
 model.transform.SetParent(body.transform, false);
-model.AddComponent<SkinnedMeshRenderer>();
-GameObject scan = new GameObject("ScanNode") { layer = 14 };
 scan.transform.SetParent(body.transform, false);
+model.AddComponent<SkinnedMeshRenderer>();
 scan.AddComponent<MeshRenderer>();
 Renderer[] meshes = body.transform.GetComponentsInChildren<Renderer>(true);
 HoarderBugAI bug = body.AddComponent<HoarderBugAI>();
@@ -48,7 +47,7 @@ void Phase(string name, Vector3 velocity, int state, bool dead)
     string pose = new[] { "Front", "Back", "AngryFront", "AngryBack" }
         .First(f => pluginType.GetField(f, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null) == sprite.sprite);
     Console.WriteLine($"Bug {name}: pose {pose}, sprite at {t.position} facing {t.forward}, scale {t.localScale}, flipY {sprite.flipY}");
-    Console.WriteLine("  hidden: " + string.Join(", ", meshes.Select(r => r.gameObject.name + " " + r.forceRenderingOff)));
-    Console.WriteLine($"  chitters: {bug.chitterSFX.Length} ({string.Join(", ", bug.chitterSFX.Select(c => c.name))}),"
+    Console.WriteLine($"  hidden: {string.Join(", ", meshes.Select(r => r.gameObject.name + " " + r.forceRenderingOff))};"
+        + $" chitters: {bug.chitterSFX.Length} ({string.Join(", ", bug.chitterSFX.Select(c => c.name))});"
         + $" trail bits alive: {UnityEngine.Object.FindObjectsOfType<GameObject>().Count(g => g.name == "TrailBit")}");
 }

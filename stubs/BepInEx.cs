@@ -10,18 +10,15 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
-        public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public readonly string GUID, Name;
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     public class PluginInfo
     {
-        public string Location { get; internal set; }
+        public string Location;
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -46,7 +43,7 @@ namespace BepInEx.Configuration
     {
         private readonly string[] lines;
 
-        public ConfigFile(string path) { lines = File.Exists(path) ? File.ReadAllLines(path) : new string[0]; }
+        public ConfigFile(string path) => lines = File.Exists(path) ? File.ReadAllLines(path) : new string[0];
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -66,7 +63,7 @@ namespace BepInEx.Configuration
 
     public class ConfigEntry<T>
     {
-        public T Value { get; set; }
+        public T Value;
     }
 }
 
@@ -76,9 +73,9 @@ namespace BepInEx.Logging
     {
         private readonly string source;
         public ManualLogSource(string source) { this.source = source; }
-        public void LogInfo(object data) { Log("Info", data); }
-        public void LogWarning(object data) { Log("Warning", data); }
-        public void LogError(object data) { Log("Error", data); }
+        public void LogInfo(object data) => Log("Info", data);
+        public void LogWarning(object data) => Log("Warning", data);
+        public void LogError(object data) => Log("Error", data);
         private void Log(string level, object data) { Console.WriteLine($"[{level,-7}:{source,10}] {data}"); }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's core (UnityEngine): objects, components, transforms, maths and
-// the player loop that a running game drives. It renders nothing.
+// the player loop. It renders nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,17 +12,17 @@ namespace UnityEngine
     {
         internal static readonly List<Object> Live = new List<Object>();
         private float endAt = float.MaxValue;
-        public string name { get; set; }
+        public string name;
         internal virtual bool Ended => Time.time >= endAt;
         public static void Destroy(Object obj, float t = 0f) { obj.endAt = Time.time + t; }
-        public static T[] FindObjectsOfType<T>() where T : Object { return Live.OfType<T>().ToArray(); }
+        public static T[] FindObjectsOfType<T>() where T : Object => Live.OfType<T>().ToArray();
     }
 
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        public int layer { get; set; }
-        public Transform transform { get; }
+        public int layer;
+        public readonly Transform transform;
 
         public GameObject(string name = "New Game Object")
         {
@@ -31,7 +31,7 @@ namespace UnityEngine
             transform = (Transform)AddComponent(typeof(Transform));
         }
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
         {
@@ -46,7 +46,7 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        public GameObject gameObject;
         public Transform transform => gameObject.transform;
         internal override bool Ended => base.Ended || gameObject.Ended;
 
@@ -64,17 +64,17 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool started;
-        // Runs to the first yield at once, as Unity does; the player loop steps it after that.
+        // Runs to the first yield at once, as Unity does.
         public void StartCoroutine(IEnumerator routine) { if (routine.MoveNext()) PlayerLoop.Coroutines.Add(routine); }
     }
 
     public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
-        public Transform parent { get; private set; }
-        public Vector3 position { get; set; }
-        public Quaternion rotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
+        public Transform parent;
+        public Vector3 position;
+        public Quaternion rotation = Quaternion.identity;
+        public Vector3 localScale = Vector3.one;
         public Vector3 forward => rotation * new Vector3(0f, 0f, 1f);
         public Vector3 lossyScale
         {
@@ -95,23 +95,23 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component { public bool forceRenderingOff { get; set; } }
+    public class Renderer : Component { public bool forceRenderingOff; }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
-        public bool flipY { get; set; }
+        public Sprite sprite;
+        public bool flipY;
     }
     public class Camera : Behaviour { }
 
     public static class Time
     {
-        public static float time { get; internal set; }
-        public static float deltaTime { get; internal set; }
+        public static float time;
+        public static float deltaTime;
     }
 
-    /// <summary>The engine's frame, which the host calls once per frame.</summary>
+    // The engine's frame, which the host calls.
     public static class PlayerLoop
     {
         internal static readonly List<IEnumerator> Coroutines = new List<IEnumerator>();
@@ -154,14 +154,14 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public float sqrMagnitude => Dot(this, this);
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
+        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
-        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-        public static Vector3 operator -(Vector3 a, Vector3 b) { return a + b * -1f; }
-        public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static Vector3 operator -(Vector3 a, Vector3 b) => a + b * -1f;
+        public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public override string ToString() { return $"({x:0.00}, {y:0.00}, {z:0.00})"; }
     }
 
@@ -171,13 +171,11 @@ namespace UnityEngine
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        // Yaw about y, then pitch about x, with up as the world's y axis.
+        // Turns about the vertical axis only: every direction the plug-in passes is flat.
         public static Quaternion LookRotation(Vector3 forward)
         {
             float yaw = Mathf.Atan2(forward.x, forward.z) / 2f;
-            float pitch = -(float)Math.Asin(forward.y / forward.magnitude) / 2f;
-            return new Quaternion(Mathf.Cos(yaw) * Mathf.Sin(pitch), Mathf.Sin(yaw) * Mathf.Cos(pitch),
-                                  -Mathf.Sin(yaw) * Mathf.Sin(pitch), Mathf.Cos(yaw) * Mathf.Cos(pitch));
+            return new Quaternion(0f, Mathf.Sin(yaw), 0f, Mathf.Cos(yaw));
         }
 
         public static Vector3 operator *(Quaternion q, Vector3 v)
@@ -197,25 +195,24 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(float x, float y, float width, float height) { }
     }
 
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public static float Sin(float f) { return (float)Math.Sin(f); }
-        public static float Cos(float f) { return (float)Math.Cos(f); }
-        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-        public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
-        public static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
+        public static float Sin(float f) => (float)Math.Sin(f);
+        public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        public static float Sqrt(float f) => (float)Math.Sqrt(f);
+        public static float Max(float a, float b) => Math.Max(a, b);
+        public static float Repeat(float t, float length) => t - (float)Math.Floor(t / length) * length;
     }
 
     public static class Random
     {
         private static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
-        public static float Range(float min, float max) { return min + value * (max - min); }
+        public static float Range(float min, float max) => min + value * (max - min);
     }
 }

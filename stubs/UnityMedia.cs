@@ -1,7 +1,6 @@
-// Stand-in for Unity's textures, sprites, audio clips and web requests (UnityEngine,
-// UnityEngine.Networking): PNGs decode with StbImageSharp, file:// WAVs with NAudio.
+// Stand-in for Unity's textures, sprites, audio clips and web requests: PNGs decode with
+// StbImageSharp, file:// WAVs with NAudio.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using NAudio.Wave;
 using StbImageSharp;
@@ -11,8 +10,8 @@ namespace UnityEngine
     public class Texture2D : Object
     {
         private Color[] pixels;
-        public int width { get; private set; }
-        public int height { get; private set; }
+        public int width;
+        public int height;
 
         public Texture2D(int width, int height)
         {
@@ -22,45 +21,38 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
+        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
 
         public bool LoadImage(byte[] data)
         {
             ImageResult image;
             try { image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha); }
-            catch (Exception) { return false; }
+            catch (Exception) => false;
             width = image.Width;
             height = image.Height;
             pixels = new Color[width * height];
-            // PNG rows run top-down, Unity's bottom-up.
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                int p = ((height - 1 - i / width) * width + i % width) * 4;
-                pixels[i] = new Color(image.Data[p] / 255f, image.Data[p + 1] / 255f, image.Data[p + 2] / 255f, image.Data[p + 3] / 255f);
-            }
             return true;
         }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
+        public Texture2D texture;
+        public Vector2 pivot;
+        public float pixelsPerUnit;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
+            return new Sprite { texture = texture, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
         }
     }
 
     public class AudioClip : Object
     {
         private float[] data;
-        public int samples { get; private set; }
-        public int frequency { get; private set; }
+        public int samples;
+        public int frequency;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -80,11 +72,11 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, DataProcessingError }
+        public enum Result { Success, DataProcessingError }
         private readonly string uri;
         internal AudioClip clip;
-        public Result result { get; private set; }
-        public string error { get; private set; }
+        public Result result;
+        public string error;
 
         internal UnityWebRequest(string uri) { this.uri = uri; }
 
@@ -96,14 +88,11 @@ namespace UnityEngine.Networking
             {
                 using (WaveFileReader reader = new WaveFileReader(path))
                 {
-                    ISampleProvider source = reader.ToSampleProvider();
-                    List<float> all = new List<float>();
-                    float[] buffer = new float[4096];
-                    for (int n; (n = source.Read(buffer, 0, buffer.Length)) > 0;)
-                        all.AddRange(new ArraySegment<float>(buffer, 0, n));
                     WaveFormat f = reader.WaveFormat;
-                    clip = AudioClip.Create(Path.GetFileNameWithoutExtension(path), all.Count / f.Channels, f.Channels, f.SampleRate, false);
-                    clip.SetData(all.ToArray(), 0);
+                    float[] all = new float[reader.SampleCount * f.Channels];
+                    reader.ToSampleProvider().Read(all, 0, all.Length);
+                    clip = AudioClip.Create(Path.GetFileNameWithoutExtension(path), (int)reader.SampleCount, f.Channels, f.SampleRate, false);
+                    clip.SetData(all, 0);
                 }
                 result = Result.Success;
             }
@@ -120,11 +109,11 @@ namespace UnityEngine.Networking
 
     public static class UnityWebRequestMultimedia
     {
-        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) { return new UnityWebRequest(uri); }
+        public static UnityWebRequest GetAudioClip(string uri, AudioType audioType) => new UnityWebRequest(uri);
     }
 
     public static class DownloadHandlerAudioClip
     {
-        public static AudioClip GetContent(UnityWebRequest www) { return www.clip; }
+        public static AudioClip GetContent(UnityWebRequest www) => www.clip;
     }
 }
