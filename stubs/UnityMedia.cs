@@ -28,7 +28,7 @@ namespace UnityEngine
         {
             ImageResult image;
             try { image = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha); }
-            catch (Exception) => false;
+            catch (Exception) { return false; }
             width = image.Width;
             height = image.Height;
             pixels = new Color[width * height];
