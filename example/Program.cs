@@ -18,12 +18,7 @@ cam.transform.position = new Vector3(0f, 1.5f, 6f);
 StartOfRound.Instance = new GameObject("StartOfRound").AddComponent<StartOfRound>();
 StartOfRound.Instance.activeCamera = cam;
 
-GameObject body = new GameObject("HoarderBug");
-GameObject model = new GameObject("Model"), scan = new GameObject("ScanNode") { layer = 14 };
-model.transform.SetParent(body.transform, false);
-scan.transform.SetParent(body.transform, false);
-model.AddComponent<SkinnedMeshRenderer>();
-scan.AddComponent<MeshRenderer>();
+GameObject body = BugBody.Build();
 Renderer[] meshes = body.transform.GetComponentsInChildren<Renderer>(true);
 HoarderBugAI bug = body.AddComponent<HoarderBugAI>();
 

@@ -32,13 +32,7 @@ public class PluginTests : IClassFixture<PluginFixture>
 
     private static HoarderBugAI Spawn()
     {
-        GameObject body = new GameObject("HoarderBug");
-        GameObject model = new GameObject("Model"), scan = new GameObject("ScanNode") { layer = 14 };
-        model.transform.SetParent(body.transform, false);
-        scan.transform.SetParent(body.transform, false);
-        model.AddComponent<SkinnedMeshRenderer>();
-        scan.AddComponent<MeshRenderer>();
-        HoarderBugAI bug = body.AddComponent<HoarderBugAI>();
+        HoarderBugAI bug = BugBody.Build().AddComponent<HoarderBugAI>();
         // Start adds the CrabVisual, whose first LateUpdate comes in the next frame.
         PlayerLoop.Frame(0.02f);
         PlayerLoop.Frame(0.02f);
